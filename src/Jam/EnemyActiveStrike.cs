@@ -55,12 +55,12 @@ namespace Jam
             var inst = Object.Instantiate(prefab, new Vector3(aimPos.x, aimPos.y, 0f), Quaternion.identity);
 
             inst.Init(
-                owner: enemy.transform.root,
-                def: def,
-                pos: aimPos,
-                dmgMul: 1f,
-                cdMul: 1f,
-                radiusMul: 1f
+                ownerRoot: enemy.transform.root,
+                useDef: def,
+                worldPos: aimPos,
+                damageMult: 1f,
+                attackSpeedMult: 1f,
+                aoeRadiusMult: 1f
             );
 
             if (SoundDirector.I) SoundDirector.I.PlaySfx(SfxId.Skill, new Vector3(aimPos.x, aimPos.y, 0f));

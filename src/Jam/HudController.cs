@@ -78,7 +78,7 @@ namespace Jam
                 _waveLabel.text = $"Волна: {s.WaveNumber}/{s.WavesTotal}";
 
             if (_phaseLabel != null)
-                _phaseLabel.text = s.Phase == WavePhase.Prep ? "Фаза: Подготовка" : "Фаза: Бой";
+                _phaseLabel.text = s.Phase == WavePhase.Rest ? "Фаза: Подготовка" : "Фаза: Бой";
 
             if (_phaseTimeLabel != null)
             {

@@ -42,8 +42,7 @@ namespace Jam
 
             WaveNumber = 0;
             WavesTotal = 0;
-            // With phase Rest the HUD phase label shows "Бой", since only Prep maps to the
-            // preparation text.
+            // With phase Rest the HUD phase label shows the preparation text.
             Phase = WavePhase.Rest;
             PhaseLeft = 0f;
             PhaseTotal = 0f;

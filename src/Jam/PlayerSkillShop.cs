@@ -26,13 +26,15 @@ namespace Jam
 
         public int GetPicksForStat(StatId stat)
         {
+            if (!catalog || catalog.allSkills == null) return 0;
             int sum = 0;
-            for (int i = 0; i < _offer.Length; i++)
+            for (int i = 0; i < catalog.allSkills.Length; i++)
             {
-                var def = _offer[i];
+                var def = catalog.allSkills[i];
                 if (!def) continue;
                 if (def.stat != stat) continue;
-                // Sums ranks, so a skill with rank 0 adds nothing even while it is offered.
+                // Sums ranks over the whole catalog, so a bought skill counts whether or not it is
+                // on offer.
                 sum += GetRank(def.id);
             }
             return sum;
@@ -227,7 +229,7 @@ namespace Jam
                     float total = def.perRank * r;
                     int idx = (int)def.stat;
 
-                    if (def.mode == ModMode.Add)
+                    if (def.mode == SkillModMode.Add)
                         _mods.Add[idx] += total;
                     else
                         _mods.MultAdd[idx] += total;
@@ -237,7 +239,7 @@ namespace Jam
             // Base stats are captured before the first mods, so rebuilding from scratch each time
             // does not stack earlier bonuses.
             _player.Stats.CaptureBaseIfNeeded();
-            _player.Stats.ApplyMods(_mods, healToMaxIfHpMaxChanged: true);
+            _player.Stats.ApplyMods(_mods, keepHpStamPercent: true);
         }
     }
 }
