@@ -395,6 +395,11 @@ namespace Game.Tests
 
             Session.Player.TakeDamage(1000f);
             Assert.Contains("audio: music_gameover vol 0.8", s.Lines);
+            var hit = Session.Player.transform.Find("Sfx Hit").GetComponent<AudioSource>();
+            Assert.InRange(hit.pitch, 0.9f, 1.1f);
+            Assert.Equal(0.5f, hit.spatialBlend);
+            Assert.Equal(25f, hit.maxDistance);
+            Assert.Equal(AudioRolloffMode.Linear, hit.rolloffMode);
         }
 
         static Enemy Spawn(int level, float x, float y)
