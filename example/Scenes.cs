@@ -40,6 +40,14 @@ namespace Example
         void Document(GameObject go, string view, float sortingOrder)
             => Add<UIDocument>(go, "visualTreeAsset", _views[view], "sortingOrder", sortingOrder);
 
+        /// <summary>A menu object: its document and its controller.</summary>
+        void Menu<T>(string name, string view, float sortingOrder) where T : MonoBehaviour
+        {
+            var go = Obj(name);
+            Document(go, view, sortingOrder);
+            Add<T>(go);
+        }
+
         void BuildPrefabs()
         {
             var strike = Obj("Strike");
@@ -86,9 +94,7 @@ namespace Example
             Add<AppBootstrapper>(Obj("AppBootstrapper"));
             Add<SoundDirector>(Obj("SoundDirector"), "musicBank", _assets["MusicBank"], "sfxBank", _assets["SfxBank"]);
             MainCamera();
-            var menu = Obj("MainMenu");
-            Document(menu, "MainMenu", 0f);
-            Add<MainMenuController>(menu);
+            Menu<MainMenuController>("MainMenu", "MainMenu", 0f);
         }
 
         static void MainCamera()
@@ -155,18 +161,10 @@ namespace Example
             Add<WaveDirector>(Obj("Waves"), "bossSpawner", bossSpawner,
                 "waves", new[] { (WaveDefSO)_assets["Wave1"], (WaveDefSO)_assets["Wave2"], (WaveDefSO)_assets["BossWave"] });
 
-            var pause = Obj("PauseMenu");
-            Document(pause, "PauseMenu", 10f);
-            Add<PauseMenuController>(pause);
-            var gameOver = Obj("GameOverMenu");
-            Document(gameOver, "GameOver", 11f);
-            Add<GameOverMenuController>(gameOver);
-            var shop = Obj("SkillShopMenu");
-            Document(shop, "SkillShop", 12f);
-            Add<SkillShopMenuController>(shop);
-            var stats = Obj("StatsMenu");
-            Document(stats, "Stats", 13f);
-            Add<StatsMenuController>(stats);
+            Menu<PauseMenuController>("PauseMenu", "PauseMenu", 10f);
+            Menu<GameOverMenuController>("GameOverMenu", "GameOver", 11f);
+            Menu<SkillShopMenuController>("SkillShopMenu", "SkillShop", 12f);
+            Menu<StatsMenuController>("StatsMenu", "Stats", 13f);
 
             Add<GameplayFlowController>(Obj("Flow"), "player", player, "altar", altar);
         }

@@ -48,9 +48,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random s_rng = new System.Random();
-
-        public static void InitState(int seed) => s_rng = new System.Random(seed);
+        static readonly System.Random s_rng = new System.Random();
 
         public static int Range(int min, int max) => max <= min ? min : s_rng.Next(min, max);
 

@@ -38,7 +38,6 @@ namespace UnityEngine.UIElements
 
     public sealed class ChangeEvent<T> : EventBase
     {
-        public T previousValue { get; internal set; }
         public T newValue { get; internal set; }
     }
 
@@ -106,7 +105,6 @@ namespace UnityEngine.UIElements
         public IReadOnlyList<VisualElement> Children => _children;
         public Scheduler schedule => new Scheduler(this);
 
-        public bool enabledSelf => _enabledSelf;
         public bool enabledInHierarchy => _enabledSelf && (parent == null || parent.enabledInHierarchy);
 
         /// <summary>Shown when neither it nor a parent has display None.</summary>
@@ -226,7 +224,7 @@ namespace UnityEngine.UIElements
                 float previous = _value;
                 SetValueWithoutNotify(value);
                 if (previous == _value) return;
-                var evt = new ChangeEvent<float> { target = this, previousValue = previous, newValue = _value };
+                var evt = new ChangeEvent<float> { target = this, newValue = _value };
                 foreach (var h in _changed.ToArray()) h(evt);
             }
         }
