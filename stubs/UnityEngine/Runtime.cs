@@ -239,14 +239,14 @@ namespace UnityEngine
                 rb.position += rb.linearVelocity * dt;
 
             var cols = Live();
+            var bodies = cols.ConvertAll(c => c.attachedRigidbody);
             var now = new HashSet<(Collider2D, Collider2D)>();
             for (int i = 0; i < cols.Count; i++)
                 for (int j = i + 1; j < cols.Count; j++)
                 {
                     Collider2D a = cols[i], b = cols[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
-                    var ra = a.attachedRigidbody;
-                    var rb = b.attachedRigidbody;
+                    Rigidbody2D ra = bodies[i], rb = bodies[j];
                     if (!ra && !rb || ra == rb) continue;
                     if (Touch(a, b)) now.Add((a, b));
                 }
