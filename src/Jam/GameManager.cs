@@ -15,8 +15,6 @@ namespace Jam
         [SerializeField] WaveDirector waves;
         [SerializeField] HudController hud;
 
-        bool _hudDirty;
-
         public Player Player => player;
         public Altar Altar => altar;
 
@@ -57,19 +55,13 @@ namespace Jam
                 I = null;
         }
 
-        void LateUpdate()
-        {
-            if (_hudDirty) PushHud();
-        }
+        // Stamina drains and regenerates without telling anyone, so the HUD is redrawn every frame.
+        void LateUpdate() => PushHud();
 
-        /// <summary>
-        /// A forced refresh redraws now; otherwise requests within a frame are merged into one
-        /// redraw in LateUpdate.
-        /// </summary>
+        /// <summary>A forced refresh redraws now; any other waits for this frame's LateUpdate.</summary>
         public void RequestHudRefresh(bool force)
         {
             if (force) PushHud();
-            else _hudDirty = true;
         }
 
         public void AddReward(int points)
@@ -79,7 +71,6 @@ namespace Jam
 
         void PushHud()
         {
-            _hudDirty = false;
             if (!hud || !player) return;
 
             var s = new HudSnapshot(player.Hp, player.HpMax, player.Stam, player.StamMax, player.Points,
@@ -104,7 +95,7 @@ namespace Jam
 
         void OnInteract()
         {
-            if (!player.TryGetNearAltar(out var a) || !a) return;
+            if (!player.TryGetNearAltar(out var a) || !a || a.Value01 >= 1f) return;
 
             int cost = RestoreCost;
             if (!player.TrySpendPoints(cost))

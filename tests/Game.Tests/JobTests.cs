@@ -231,12 +231,14 @@ namespace Game.Tests
         {
             var s = new Session().Play();
             var altar = Session.Get<Altar>();
-            altar.Damage01(0.3f);
-            Assert.Contains("Altar (0.00, 0.00) altar_2", s.World);
-
             Session.Player.AddPoints(7);
             Session.Place(Session.Player, 0f, -1.5f);
             s.Do("wait 0.1", "tap e");
+            Assert.Equal("Очки: 7", s.Text("pointsLabel"));
+
+            altar.Damage01(0.3f);
+            Assert.Contains("Altar (0.00, 0.00) altar_2", s.World);
+            s.Do("tap e");
             Assert.Equal("Рост алтаря: 20%", s.Text("altarLabel"));
             Assert.Equal("Очки: 2", s.Text("pointsLabel"));
             Assert.Equal("Восстановление: 10% = 5 очков", s.Text("altarCostLabel"));
@@ -364,6 +366,10 @@ namespace Game.Tests
             Assert.Equal("Волна: 1/3", s.Text("waveLabel"));
             Assert.Equal("Время: 5s / 5s", s.Text("phaseTimeLabel"));
             Assert.Equal("Получен урон: 10", s.Text("statusLabel"));
+
+            s.Do("press shift", "press s", "wait 0.45", "release s", "release shift");
+            Assert.InRange(Session.Player.Stam, 1f, 95f);
+            Assert.Equal($"Выносливость: {Mathf.CeilToInt(Session.Player.Stam)}/100", s.Text("staminaLabel"));
         }
 
         [Fact]
