@@ -29,23 +29,13 @@ namespace Jam
 
         void OnEnable()
         {
-            if (waves)
-            {
-                waves.OnPhaseChanged += OnPhaseChanged;
-                waves.OnHudDirty += OnHudDirty;
-            }
-            if (altar) altar.OnValueChanged += OnAltarChanged;
+            if (waves) waves.OnPhaseChanged += OnPhaseChanged;
             if (player) player.OnInteractPressed += OnInteract;
         }
 
         void OnDisable()
         {
-            if (waves)
-            {
-                waves.OnPhaseChanged -= OnPhaseChanged;
-                waves.OnHudDirty -= OnHudDirty;
-            }
-            if (altar) altar.OnValueChanged -= OnAltarChanged;
+            if (waves) waves.OnPhaseChanged -= OnPhaseChanged;
             if (player) player.OnInteractPressed -= OnInteract;
         }
 
@@ -55,7 +45,8 @@ namespace Jam
                 I = null;
         }
 
-        // Stamina drains and regenerates without telling anyone, so the HUD is redrawn every frame.
+        // Stamina drains and regenerates without telling anyone, so the HUD is redrawn every frame;
+        // the wave timer's and the altar's change events need no handler of their own.
         void LateUpdate() => PushHud();
 
         /// <summary>A forced refresh redraws now; any other waits for this frame's LateUpdate.</summary>
@@ -88,10 +79,6 @@ namespace Jam
         {
             if (altar) altar.SetPhase(phase);
         }
-
-        void OnHudDirty() => RequestHudRefresh(false);
-
-        void OnAltarChanged(float _) => RequestHudRefresh(false);
 
         void OnInteract()
         {
