@@ -15,6 +15,10 @@ namespace Jam
         [SerializeField] WaveDirector waves;
         [SerializeField] HudController hud;
 
+        bool _hudDirty;
+        int _drawnHp = -1;
+        int _drawnStam = -1;
+
         public Player Player => player;
         public Altar Altar => altar;
 
@@ -29,13 +33,23 @@ namespace Jam
 
         void OnEnable()
         {
-            if (waves) waves.OnPhaseChanged += OnPhaseChanged;
+            if (waves)
+            {
+                waves.OnPhaseChanged += OnPhaseChanged;
+                waves.OnHudDirty += OnHudDirty;
+            }
+            if (altar) altar.OnValueChanged += OnAltarChanged;
             if (player) player.OnInteractPressed += OnInteract;
         }
 
         void OnDisable()
         {
-            if (waves) waves.OnPhaseChanged -= OnPhaseChanged;
+            if (waves)
+            {
+                waves.OnPhaseChanged -= OnPhaseChanged;
+                waves.OnHudDirty -= OnHudDirty;
+            }
+            if (altar) altar.OnValueChanged -= OnAltarChanged;
             if (player) player.OnInteractPressed -= OnInteract;
         }
 
@@ -45,14 +59,23 @@ namespace Jam
                 I = null;
         }
 
-        // Stamina drains and regenerates without telling anyone, so the HUD is redrawn every frame;
-        // the wave timer's and the altar's change events need no handler of their own.
-        void LateUpdate() => PushHud();
+        // Hp and stamina regenerate and drain without an event of their own, so besides the merged
+        // requests LateUpdate redraws when either, rounded up as the HUD shows it, has changed.
+        void LateUpdate()
+        {
+            if (_hudDirty || (player && (Mathf.CeilToInt(player.Hp) != _drawnHp
+                || Mathf.CeilToInt(player.Stam) != _drawnStam)))
+                PushHud();
+        }
 
-        /// <summary>A forced refresh redraws now; any other waits for this frame's LateUpdate.</summary>
+        /// <summary>
+        /// A forced refresh redraws now; otherwise requests within a frame are merged into one
+        /// redraw in LateUpdate.
+        /// </summary>
         public void RequestHudRefresh(bool force)
         {
             if (force) PushHud();
+            else _hudDirty = true;
         }
 
         public void AddReward(int points)
@@ -62,7 +85,11 @@ namespace Jam
 
         void PushHud()
         {
+            _hudDirty = false;
             if (!hud || !player) return;
+
+            _drawnHp = Mathf.CeilToInt(player.Hp);
+            _drawnStam = Mathf.CeilToInt(player.Stam);
 
             var s = new HudSnapshot(player.Hp, player.HpMax, player.Stam, player.StamMax, player.Points,
                 player.UpgradesCount, altar ? altar.Value01 : 0f,
@@ -79,6 +106,10 @@ namespace Jam
         {
             if (altar) altar.SetPhase(phase);
         }
+
+        void OnHudDirty() => RequestHudRefresh(false);
+
+        void OnAltarChanged(float _) => RequestHudRefresh(false);
 
         void OnInteract()
         {
