@@ -9,6 +9,8 @@ public sealed class GameOverMenuController : MonoBehaviour
     private VisualElement _root;
     private Button _restart, _mainMenu;
     private Label _title;
+    // The title shown, or null while hidden.
+    private string _shownTitle;
 
     public event Action OnRestartClicked;
     public event Action OnMainMenuClicked;
@@ -17,6 +19,7 @@ public sealed class GameOverMenuController : MonoBehaviour
     private void OnEnable()
     {
         if (!ui) ui = GetComponent<UIDocument>();
+        _shownTitle = null;
         // Binding waits one scheduler tick so the UIDocument has built its tree before queries
         // run.
         ui.rootVisualElement.schedule.Execute(Bind).ExecuteLater(0);
@@ -38,8 +41,9 @@ public sealed class GameOverMenuController : MonoBehaviour
         if (_restart != null) { _restart.clicked -= Restart; _restart.clicked += Restart; }
         if (_mainMenu != null) { _mainMenu.clicked -= MainMenu; _mainMenu.clicked += MainMenu; }
 
-        // The menu starts hidden after every bind, including re-enables, until Show is called.
-        Hide();
+        // The menu starts hidden after every enable until Show is called, also a Show made before
+        // this tick.
+        if (_shownTitle != null) Show(_shownTitle); else Hide();
     }
 
     private void Unbind()
@@ -50,8 +54,8 @@ public sealed class GameOverMenuController : MonoBehaviour
 
     public void Show(string title = "Game Over")
     {
-        // Show is ignored until Bind has run, so calling it in the same frame as enabling does
-        // nothing.
+        // Until Bind has run, Show and Hide only record the wish, and Bind applies it.
+        _shownTitle = title;
         if (_root == null) return;
         if (_title != null) _title.text = title;
         _root.style.display = DisplayStyle.Flex;
@@ -65,6 +69,7 @@ public sealed class GameOverMenuController : MonoBehaviour
 
     public void Hide()
     {
+        _shownTitle = null;
         if (_root == null) return;
         _root.style.display = DisplayStyle.None;
     }

@@ -13,6 +13,7 @@ public sealed class PauseMenuController : MonoBehaviour
     Label _masterValue, _musicValue, _sfxValue;
     VisualElement _root;
     Button _resume, _mainMenu;
+    bool _shown;
 
     /// <summary>
     /// Raised on Resume; the controller does not hide itself or change time here.
@@ -25,6 +26,7 @@ public sealed class PauseMenuController : MonoBehaviour
     void OnEnable()
     {
         if (!ui) ui = GetComponent<UIDocument>();
+        _shown = false;
         // Binding waits one scheduler tick, so the queries run after the document's tree exists.
         ui.rootVisualElement.schedule.Execute(Bind).ExecuteLater(0);
     }
@@ -67,8 +69,9 @@ public sealed class PauseMenuController : MonoBehaviour
         }
 
         RefreshVolumeUi();
-        // The menu starts hidden; only Show reveals it.
-        Hide();
+        // The menu starts hidden after each enable; only Show reveals it, also a Show made before
+        // this tick.
+        if (_shown) Show(); else Hide();
     }
 
     void Unbind()
@@ -82,7 +85,8 @@ public sealed class PauseMenuController : MonoBehaviour
 
     public void Show()
     {
-        // Show and Hide do nothing until Bind has run.
+        // Until Bind has run, Show and Hide only record the wish, and Bind applies it.
+        _shown = true;
         if (_root == null) return;
         _root.style.display = DisplayStyle.Flex;
         // The cursor is freed here so the menu can be used; Hide does not restore it.
@@ -96,6 +100,7 @@ public sealed class PauseMenuController : MonoBehaviour
 
     public void Hide()
     {
+        _shown = false;
         if (_root == null) return;
         _root.style.display = DisplayStyle.None;
     }

@@ -69,8 +69,9 @@ public sealed class SpriteGhostTrail : MonoBehaviour
             _poolRoot = new GameObject(name + ".GhostPool").transform;
             var group = GetComponentInParent<SortingGroup>();
             // Keeping ghosts outside this transform stops them following the character; under the
-            // same SortingGroup they sort with it.
-            _poolRoot.SetParent(parentUnderSameGroup && group ? group.transform : transform.parent);
+            // same SortingGroup they sort with it, unless the group sits on this object itself.
+            _poolRoot.SetParent(parentUnderSameGroup && group && group.transform != transform
+                ? group.transform : transform.parent);
             _poolRoot.localPosition = Vector3.zero;
         }
 
@@ -78,6 +79,12 @@ public sealed class SpriteGhostTrail : MonoBehaviour
         // falls back to 0.008 s.
         _minInterval = (maxSamplesPerSecond > 1f) ? (1f / maxSamplesPerSecond) : 0.008f;
         WarmPool();
+    }
+
+    // The pool sits outside this object, so it would outlive it.
+    void OnDestroy()
+    {
+        if (_poolRoot) Destroy(_poolRoot.gameObject);
     }
 
     void Update()

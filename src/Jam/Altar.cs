@@ -129,17 +129,10 @@ namespace Jam
             if (!sr) return;
             if (sprites == null || sprites.Length < 4) return;
 
-            // Stages run in tenths, 0 to 9, for example 0.45 gives stage 5; with four sprites
-            // every stage from 3 up shows the last sprite.
-            int stage = value01 >= 0.90f ? 0
-                      : value01 >= 0.80f ? 1
-                      : value01 >= 0.70f ? 2
-                      : value01 >= 0.60f ? 3
-                      : value01 >= 0.50f ? 4
-                      : value01 >= 0.40f ? 5
-                      : value01 >= 0.30f ? 6
-                      : value01 >= 0.20f ? 7
-                      : value01 >= 0.10f ? 8 : 9;
+            // Stages run in quarters, one per sprite, for example 0.65 gives stage 1.
+            int stage = value01 >= 0.75f ? 0
+                      : value01 >= 0.50f ? 1
+                      : value01 >= 0.25f ? 2 : 3;
             // Awake passes force so the sprite is set even when the stage matches the cached -1
             // state.
             if (!force && stage == _lastStage) return;

@@ -25,7 +25,8 @@ namespace Jam
             if (radius <= 0f || damage <= 0f) return;
             if (_hits == null || _hits.Length == 0) _hits = new Collider2D[32];
 
-            // Dedupe resets each pulse, so the same target can be hit again by the next pulse.
+            // Dedupe is per enemy and resets each pulse, so an enemy with several colliders is hit
+            // once, and again by the next pulse.
             _seenCount = 0;
 
             // Results are capped at the buffer size; colliders beyond it are not hit this pulse.
@@ -40,12 +41,12 @@ namespace Jam
                 // Colliders under the caster's own root are skipped.
                 if (ownerRoot != null && col.transform.root == ownerRoot) continue;
 
-                int id = col.GetInstanceID();
-                if (IsSeen(id)) continue;
-                MarkSeen(id);
-
                 var enemy = col.GetComponentInParent<Enemy>();
                 if (enemy == null) continue;
+
+                int id = enemy.GetInstanceID();
+                if (IsSeen(id)) continue;
+                MarkSeen(id);
 
                 enemy.TakeDamage(damage);
             }
@@ -78,12 +79,12 @@ namespace Jam
 
                 if (ownerRoot != null && col.transform.root == ownerRoot) continue;
 
-                int id = col.GetInstanceID();
-                if (IsSeen(id)) continue;
-                MarkSeen(id);
-
                 var enemy = col.GetComponentInParent<Enemy>();
                 if (enemy == null) continue;
+
+                int id = enemy.GetInstanceID();
+                if (IsSeen(id)) continue;
+                MarkSeen(id);
 
                 enemy.TakeDamage(damage);
                 if (wantSlow) enemy.ApplySlow(slowMul, slowSec);

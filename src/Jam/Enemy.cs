@@ -135,8 +135,8 @@ namespace Jam
         public void TakeDamage(float amount)
         {
             if (amount <= 0f) return;
-            // Further hits after death are ignored, so Die runs once from damage.
-            if (_hp <= 0f) return;
+            // Further hits after death or after the altar consumed it are ignored, so Die runs once.
+            if (_hp <= 0f || _consumed) return;
 
             _hp -= amount;
 

@@ -42,7 +42,7 @@ namespace Jam
         [Header("Anti-kite (minimal)")]
         [SerializeField] private Vector2 noProgressTimeoutRange = new Vector2(2.5f, 4f);
         /// <summary>
-        /// Distance must shrink by more than this every frame to count as progress.
+        /// Distance must shrink faster than this many units a second to count as progress.
         /// </summary>
         [SerializeField, Min(0.01f)] private float progressEps = 0.2f;
         [SerializeField, Min(0.1f)] private float unreachTimeout = 1f;
@@ -171,10 +171,9 @@ namespace Jam
 
                     // Anti-kite tracking (kiter does NOT reduce distance)
                     float distNow = Mathf.Sqrt(toPlayerSqr);
-                    // This compares one frame to the next, so small per-frame approach usually
-                    // counts as no progress; the timer only resets on a frame that closes more
-                    // than progressEps.
-                    if ((_prevDistToPlayer - distNow) <= progressEps) _noProgressTimer += Time.deltaTime;
+                    // This compares one frame to the next, so progressEps is scaled by the frame's
+                    // time; the timer resets on any frame that closes faster than that.
+                    if ((_prevDistToPlayer - distNow) <= progressEps * Time.deltaTime) _noProgressTimer += Time.deltaTime;
                     else _noProgressTimer = 0f;
 
                     _prevDistToPlayer = distNow;

@@ -52,7 +52,7 @@ namespace Jam
 
 
             HardResetWeapon();
-            _ammo = GetMagazineSize();
+            if (def != null) _ammo = GetMagazineSize();
             _uiState = UiState.None;
         }
 
@@ -187,8 +187,10 @@ namespace Jam
             _burning = false;
             _burnElapsed = 0f;
             _cooldown = 0f;
-            // Reload time is computed once here; stat changes during reload do not shorten it.
+            // Reload time is computed once here; stat changes during reload do not shorten it. With
+            // no reload time the magazine refills at once.
             _reloadLeft = Mathf.Max(0f, def != null ? GetReloadTime() : 0f);
+            if (_reloadLeft <= 0f) _ammo = GetMagazineSize();
         }
 
         private static float BurnFactor(float burnTime, float burnDuration, float endFactor)

@@ -17,6 +17,7 @@ namespace Jam
 
         // root
         private VisualElement _root;
+        private bool _shown;
 
         // header
         private Label _points;
@@ -45,7 +46,9 @@ namespace Jam
         private void OnEnable()
         {
             if (!ui) ui = GetComponent<UIDocument>();
-            // Binding waits one scheduler tick, so Show and Hide do nothing until _root is set.
+            _shown = false;
+            // Binding waits one scheduler tick, so until _root is set Show and Hide only record
+            // the wish, and Bind applies it.
             ui.rootVisualElement.schedule.Execute(Bind).ExecuteLater(0);
         }
 
@@ -98,8 +101,8 @@ namespace Jam
                 if (_buy[i] != null) _buy[i].clicked += _buyHandlers[i];
             }
 
-            // На старт — скрыть, GameManager покажет
-            Hide();
+            // На старт — скрыть, GameManager покажет (или уже показал до привязки)
+            if (_shown) Show(); else Hide();
         }
 
         private void Unbind()
@@ -120,6 +123,7 @@ namespace Jam
 
         public void Show()
         {
+            _shown = true;
             if (_root == null) return;
 
             _root.style.display = DisplayStyle.Flex;
@@ -133,13 +137,15 @@ namespace Jam
 
         public void Hide()
         {
+            _shown = false;
             if (_root == null) return;
             _root.style.display = DisplayStyle.None;
         }
 
         public void Refresh()
         {
-            if (_player == null || _shop == null) return;
+            // Nothing is drawn before Bind has found the labels; Show refreshes then.
+            if (_player == null || _shop == null || _root == null) return;
 
             // Apart from the reroll button, header and card controls are used without null checks,
             // so every named element must exist in the UXML.

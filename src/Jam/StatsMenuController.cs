@@ -14,6 +14,7 @@ namespace Jam
 
         // корень UI
         private VisualElement _root;
+        private bool _shown;
 
         // хедер
         private Label _points;
@@ -41,6 +42,7 @@ namespace Jam
         private void OnEnable()
         {
             if (!ui) ui = GetComponent<UIDocument>();
+            _shown = false;
             // Binding is deferred one scheduler tick so the UXML tree is built before the Q
             // lookups run; querying immediately in OnEnable can find no elements.
             ui.rootVisualElement.schedule.Execute(Bind).ExecuteLater(0);
@@ -99,8 +101,8 @@ namespace Jam
             // OnClose twice per click.
             if (_closeBtn != null) _closeBtn.clicked += OnClose;
 
-            // по умолчанию скрыто
-            Hide();
+            // по умолчанию скрыто, если Show не вызвали до привязки
+            if (_shown) Show(); else Hide();
         }
 
         private void Unbind()
@@ -110,7 +112,9 @@ namespace Jam
 
         public void Show()
         {
-            // Before Bind has run there is no root; Show and Hide silently do nothing.
+            // Before Bind has run there is no root; Show and Hide only record the wish, and Bind
+            // applies it.
+            _shown = true;
             if (_root == null) return;
             _root.style.display = DisplayStyle.Flex;
 
@@ -124,18 +128,19 @@ namespace Jam
 
         public void Hide()
         {
+            _shown = false;
             if (_root == null) return;
             _root.style.display = DisplayStyle.None;
         }
 
         public void Refresh()
         {
-            // Until Attach has supplied both sources nothing is drawn, so labels keep their layout
-            // text.
-            if (_player == null || _shop == null) return;
+            // Until Attach has supplied both sources and Bind has found the labels nothing is
+            // drawn, so labels keep their layout text; Show refreshes once both have run.
+            if (_player == null || _shop == null || _root == null) return;
 
             // _points is used without a null check, unlike the stat cells, so the layout must
-            // contain a label named pointsLabel once Attach has run.
+            // contain a label named pointsLabel once Bind has run.
             _points.text = $"Очки: {_player.Points}";
 
             var st = _player.Stats;

@@ -73,6 +73,7 @@ namespace Jam
             _layer.style.right = 0;
             _layer.style.bottom = 0;
             root.Add(_layer);
+            foreach (var e in _entries.Values) _layer.Add(e.container);
         }
 
         private void LateUpdate()
@@ -164,8 +165,9 @@ namespace Jam
 
             if (I == null)
             {
-                // Registration may come before this controller's Awake; the lookup finds it then,
-                // and sources registered with no controller in the scene are silently dropped.
+                // Registration may come before this controller's Awake; the lookup finds it then and
+                // Awake adds the bar to its layer. Sources registered with no controller in the
+                // scene are silently dropped.
                 I = FindFirstObjectByType<WorldBarsController>();
                 if (I == null) return;
             }
@@ -268,7 +270,7 @@ namespace Jam
 
             container.Add(dmg);
 
-            _layer.Add(container);
+            _layer?.Add(container);
 
             _entries[id] = new Entry
             {

@@ -112,6 +112,17 @@ namespace Game.Tests
 
             s.Do("tap space");
             Assert.True(Session.Player.Stam > 55f - 1f, "the cooldown holds a second dash back");
+
+            var hero = new GameObject("Hero");
+            hero.AddComponent<UnityEngine.Rendering.SortingGroup>();
+            hero.AddComponent<SpriteRenderer>().sprite = new Sprite { name = "hero" };
+            hero.AddComponent<SpriteGhostTrail>().BeginRoll(1f, 0f);
+            Session.Place(hero.transform, 3f, 0f);
+            Assert.Contains("Hero.GhostPool/ghost (0.00, 0.00) hero", s.World);
+
+            Object.Destroy(Session.Player.gameObject);
+            s.Do("wait 0.1");
+            Assert.DoesNotContain(Engine.Objects, go => go.name == "Player.GhostPool");
         }
 
         [Fact]
@@ -192,6 +203,16 @@ namespace Game.Tests
             chaser.TakeDamage(100f);
             s.Do("wait 0.1");
             Assert.Equal("Очки: 3", s.Text("pointsLabel"));
+
+            var slow = Spawn(1, 2f, 0f);
+            var def = ScriptableObject.CreateInstance<EnemyDefSO>();
+            def.moveSpeed = 0.3f;
+            slow.ApplyDef(def);
+            Session.Place(Session.Player, 9.5f, 0f);
+            s.Do("wait 0.1");
+            Session.Place(Session.Player, 13.5f, 0f);
+            s.Do("wait 5");
+            Assert.True(slow.transform.position.x > 4f, "a slow but steady chase goes on");
         }
 
         [Fact]
@@ -237,7 +258,7 @@ namespace Game.Tests
             Assert.Equal("Очки: 7", s.Text("pointsLabel"));
 
             altar.Damage01(0.3f);
-            Assert.Contains("Altar (0.00, 0.00) altar_2", s.World);
+            Assert.Contains("Altar (0.00, 0.00) altar_1", s.World);
             s.Do("tap e");
             Assert.Equal("Рост алтаря: 20%", s.Text("altarLabel"));
             Assert.Equal("Очки: 2", s.Text("pointsLabel"));
@@ -298,6 +319,13 @@ namespace Game.Tests
             Assert.False(s.Shows("StatsMenu"));
             Assert.False(s.Shows("PauseMenu"));
             Assert.Equal(1f, Time.timeScale);
+
+            var pause = Session.Get<PauseMenuController>().gameObject;
+            pause.SetActive(false);
+            pause.SetActive(true);
+            Session.Get<GameplayFlowController>().SetPaused(true);
+            s.Do("wait 0.1");
+            Assert.True(s.Shows("PauseMenu"));
         }
 
         [Fact]
@@ -350,6 +378,18 @@ namespace Game.Tests
                 StatId.ReloadSpeedMult => "reloadPicks", StatId.AmmoMult => "ammoPicks", _ => "aoePicks"
             };
             Assert.Equal("x1", s.Text(picks));
+
+            s.Do("click closeButton");
+            var go = new GameObject("LateStats");
+            go.SetActive(false);
+            var doc = go.AddComponent<UnityEngine.UIElements.UIDocument>();
+            doc.visualTreeAsset = Session.Get<StatsMenuController>().GetComponent<UnityEngine.UIElements.UIDocument>().visualTreeAsset;
+            var late = go.AddComponent<StatsMenuController>();
+            go.SetActive(true);
+            late.Attach(Session.Player, shop);
+            late.Show();
+            s.Do("wait 0.1");
+            Assert.Equal("x1", s.Text(picks));
         }
 
         [Fact]
@@ -387,6 +427,18 @@ namespace Game.Tests
             Assert.Contains(": -12.5", s.Screen);
             s.Do("wait 2");
             Assert.DoesNotContain(": -12.5", s.Screen);
+
+            Engine.RegisterScene("EnemyFirst", () =>
+            {
+                new GameObject("Imp").AddComponent<Enemy>();
+                var bars = new GameObject("Bars");
+                bars.AddComponent<UnityEngine.UIElements.UIDocument>();
+                bars.AddComponent<WorldBarsController>();
+            });
+            UnityEngine.SceneManagement.SceneManager.LoadScene("EnemyFirst");
+            s.Do("wait 0.1");
+            Assert.Single(Session.Get<WorldBarsController>().GetComponent<UnityEngine.UIElements.UIDocument>()
+                .rootVisualElement.Children.Last().Children);
         }
 
         [Fact]

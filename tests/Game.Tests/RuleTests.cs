@@ -209,6 +209,14 @@ namespace Game.Tests
             hitbox.Pulse(new Vector2(3f, 3f), 1f, 1f, ~0, null);
             Assert.Equal(11f, enemies[0].Hp);
             Assert.Equal(7, enemies.Count(e => e.Hp == 10f));
+
+            var twoBodies = enemies[0];
+            Session.Place(twoBodies, 6f, 3f);
+            var second = new GameObject("Second");
+            second.transform.SetParent(twoBodies.transform, false);
+            second.AddComponent<CircleCollider2D>();
+            hitbox.Pulse(new Vector2(6f, 3f), 1f, 1f, ~0, null, 0.5f, 1f);
+            Assert.Equal(10f, twoBodies.Hp);
         }
 
         [Fact]
@@ -257,6 +265,10 @@ namespace Game.Tests
 
             Session.Player.Stats.ammoMult = 1.05f;
             s.Do("wait 1.5");
+            Assert.Equal(21, Session.Get<PlayerMatchWeapon>().AmmoCurrent);
+
+            s.Host.Asset<MatchWeaponDefSO>("PlayerMatch").reloadTime = 0f;
+            s.Do("tap lmb", "wait 2.7");
             Assert.Equal(21, Session.Get<PlayerMatchWeapon>().AmmoCurrent);
         }
 
