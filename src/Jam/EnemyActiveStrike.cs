@@ -50,20 +50,18 @@ namespace Jam
             if (d < minCastDist) return false;
 
             // cast по текущей позиции цели
-            Vector2 aimPos = tPos;
-
-            var inst = Object.Instantiate(prefab, new Vector3(aimPos.x, aimPos.y, 0f), Quaternion.identity);
+            var inst = Object.Instantiate(prefab, new Vector3(tPos.x, tPos.y, 0f), Quaternion.identity);
 
             inst.Init(
                 ownerRoot: enemy.transform.root,
                 useDef: def,
-                worldPos: aimPos,
+                worldPos: tPos,
                 damageMult: 1f,
                 attackSpeedMult: 1f,
                 aoeRadiusMult: 1f
             );
 
-            if (SoundDirector.I) SoundDirector.I.PlaySfx(SfxId.Skill, new Vector3(aimPos.x, aimPos.y, 0f));
+            if (SoundDirector.I) SoundDirector.I.PlaySfx(SfxId.Skill, new Vector3(tPos.x, tPos.y, 0f));
 
             // Cooldown has a 0.05 second floor, so a zero or negative baseCooldown cannot make the
             // boss cast every frame.

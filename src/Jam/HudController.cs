@@ -49,10 +49,7 @@ namespace Jam
             _statusLabel = root.Q<Label>("statusLabel");
             _restoreCostLabel = root.Q<Label>("altarCostLabel");
 
-            // Copied to a local because a static readonly field cannot be passed by in without a
-            // defensive copy.
-            var empty = HudSnapshot.Empty;
-            SetSnapshot(in empty);
+            SetSnapshot(in HudSnapshot.Empty);
         }
 
         public void SetSnapshot(in HudSnapshot s)

@@ -252,8 +252,6 @@ namespace Jam
             // I-frames last at least as long as the remaining dash; a longer hit invulnerability
             // is kept.
             if (IsDashing) _invulnLeft = Mathf.Max(_invulnLeft, _dashLeft);
-            if (IsDashing && !IsDashing)
-                ghost?.EndRoll();
 
             // Runs after the sprint gate so stamina drain uses this frame's sprint state.
             stats.Tick(dt, IsSprinting, IsDashing);
