@@ -73,11 +73,12 @@ namespace Jam
             if (_cdLeft > 0f) return;
 
             Vector2 ownerPos = enemy.transform.position;
-            Vector2 mouse = _target.transform.position; // reuse rig API (player position as “aim point”)
+            // The rig aims at the player's position as it would at a cursor.
+            Vector2 aimPoint = _target.transform.position;
 
             // Move the rig toward the target, limited to AttackRange, so the hit circle centers at
             // the weapon's reach.
-            rig.SetPose(ownerPos, mouse, AttackRange);
+            rig.SetPose(ownerPos, aimPoint, AttackRange);
 
             hitbox.PulsePlayer(
                 center: rig.transform.position,

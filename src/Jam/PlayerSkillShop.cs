@@ -22,7 +22,7 @@ namespace Jam
         /// </summary>
         readonly SkillDefSO[] _offer = new SkillDefSO[3];
 
-        public SkillDefSO GetOffer(int i) => (i >= 0 && i < 3) ? _offer[i] : null;
+        public SkillDefSO GetOffer(int i) => (i >= 0 && i < _offer.Length) ? _offer[i] : null;
 
         public int GetPicksForStat(StatId stat)
         {
@@ -131,7 +131,7 @@ namespace Jam
         public bool TryBuyOffer(int index)
         {
             if (!_player) return false;
-            if (index < 0 || index > 2) return false;
+            if (index < 0 || index >= _offer.Length) return false;
 
             var def = _offer[index];
             if (!def) return false;
@@ -188,7 +188,7 @@ namespace Jam
             var all = catalog.allSkills;
 
             // фильтруем
-            var tmp = new System.Collections.Generic.List<SkillDefSO>(all.Length);
+            var eligible = new System.Collections.Generic.List<SkillDefSO>(all.Length);
             for (int i = 0; i < all.Length; i++)
             {
                 var d = all[i];
@@ -199,13 +199,13 @@ namespace Jam
                 // Skills already at max rank are never offered.
                 if (cur >= d.maxRank) continue;
 
-                tmp.Add(d);
+                eligible.Add(d);
             }
 
-            if (tmp.Count == 0) return null;
+            if (eligible.Count == 0) return null;
 
             // Unity.Random
-            return tmp[UnityEngine.Random.Range(0, tmp.Count)];
+            return eligible[UnityEngine.Random.Range(0, eligible.Count)];
         }
 
         private void RebuildAndApply()

@@ -161,7 +161,7 @@ namespace Jam
         }
 
         // аддитивный стат: (текущее = база + бонусы)
-        private void SetAdd(StatId id, Label value, Label picks, Jam.PlayerStats st)
+        private void SetAdd(StatId id, Label value, Label picks, PlayerStats st)
         {
             // The bonus is derived, not stored: current 130, base 100 shows "130 ( 100 + 30 )". A
             // current below base gives a negative bonus, rendered as "+ -10".
@@ -179,7 +179,7 @@ namespace Jam
         }
 
         // множитель: показываем текущее и процент прибавки от базового
-        private void SetMult(StatId id, Label value, Label picks, Jam.PlayerStats st)
+        private void SetMult(StatId id, Label value, Label picks, PlayerStats st)
         {
             // The floor keeps a zero base from dividing by zero; such a stat then shows a huge
             // percent rather than Infinity or NaN.

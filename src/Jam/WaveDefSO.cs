@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Jam
 {
-    [CreateAssetMenuAttribute(menuName = "Jam/Wave Def", fileName = "WaveDef")]
+    [CreateAssetMenu(menuName = "Jam/Wave Def", fileName = "WaveDef")]
     public sealed class WaveDefSO : ScriptableObject
     {
         public bool useBossSpawner = false;
