@@ -25,7 +25,6 @@ public sealed class SpriteGhostTrail : MonoBehaviour
 
     [Header("Emission (distance-based)")]
     [SerializeField] private bool distanceBased = true;
-    [Header("Emission (distance-based)")]
     [SerializeField] private float stepFastUnits = 0.020f;
     [SerializeField] private float stepSlowUnits = 0.028f;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Jam
 {
     /// <summary>
-    /// Wave director (MVP).
+    /// Wave director.
     ///
     /// Requirements:
     /// - Wave list contains waves with different numbers/prefabs.
